@@ -70,7 +70,7 @@ namespace Alvavan.Providers.DrataviaProvider
 				new HandleMessageDelegate(this.HoldActionHandler));
 			messageCallbacks.Add("Alvavan.Providers.DrataviaProvider.VideoCallTransfer", 
 				new HandleMessageDelegate(this.TransferActionHandler));
-			messageCallbacks.Add("Alvavan.Providers.DrataviaProvider.GenericVideoAction", 
+			messageCallbacks.Add("Alvavan.Providers.DrataviaProvider.GenericAction", 
 				new HandleMessageDelegate(this.GenericActionHandler));
 			messageCallbacks.Add("Alvavan.Providers.DrataviaProvider.InitDevAsscDB", 
 				new HandleMessageDelegate(this.InitDevAsscDBActionHandler));
