@@ -1053,7 +1053,7 @@ namespace PCEAdmin
 				}
 				else
 				{
-					string mySQLConnectString = "server=" + ipAddress + "; uid=dratavia;pwd=YOUR_DB_PASSWORD;database=dratavia;";
+					string mySQLConnectString = "server=" + ipAddress + "; uid=dratavia;pwd=dratavia;database=dratavia;";
 					try
 					{
 						conn.ConnectionString = mySQLConnectString;
