@@ -77,8 +77,8 @@ namespace Tests
 		{
 			Sql("dratavia", "INSERT INTO device_association (endpoint_type, endpoint_ip_address, endpoint_extension, " +
 				"endpoint_protocol, endpoint_cameras, allow_camera_control, associated_phone_ip_address, " +
-				"associated_phone_extension, requires_password, password) VALUES ('HDX', '127.0.0.1', '2001', @p0, '1', @p1, @p2, '3001', @p3, @p4)",
-				protocol, camControl, phoneIP, pwRequired, password);
+				"associated_phone_extension, requires_password, password) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)",
+				"HDX", "127.0.0.1", "2001", protocol, "1", camControl, phoneIP, "3001", pwRequired, password);
 		}
 	}
 
