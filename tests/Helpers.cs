@@ -40,17 +40,13 @@ namespace Tests
 			Log = output.ToString();
 		}
 
-		public static Host Run(string name, params string[] fields)
+		/// <summary>ProviderHost's run: NAME, then field=value arguments.</summary>
+		public static Host Run(params string[] args)
 		{
 			Host host = new Host();
-			SyncAction action = new SyncAction(new ActionMessage(host.Provider.Namespace + "." + name));
-			if (!host.Provider.InvokeExtension(action.InnerMessage.Name))
-			{
-				for (int i = 0; i + 1 < fields.Length; i += 2)
-					action.InnerMessage.Fields[fields[i]] = fields[i + 1];
-				host.Provider.HandleAction(action);
-				host.Response = action.ResponseFields == null ? null : (string)action.ResponseFields[0].Value;
-			}
+			SyncAction action = Program.Dispatch(host.Provider, args);
+			if (action != null && action.ResponseFields != null)
+				host.Response = (string)action.ResponseFields[0].Value;
 			host.Stop();
 			return host;
 		}

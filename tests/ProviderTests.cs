@@ -32,8 +32,8 @@ namespace Tests
 			Host.AddAssociation("h323", "Yes", "10.0.0.5", "No", "none");
 			using (VideoEndpoint endpoint = new VideoEndpoint())
 			{
-				Host run = Host.Run("GenericAction", "originatingIPAddress", "10.0.0.5",
-					"GenericCommand", "button near", "GenericExpectedReturn", "button near");
+				Host run = Host.Run("GenericAction", "originatingIPAddress=10.0.0.5",
+					"GenericCommand=button near", "GenericExpectedReturn=button near");
 
 				Assert.Equal(100, Private.Field(run.Provider, "wanDelay"));
 				Assert.Equal("Command Submitted", run.Response);
@@ -49,7 +49,7 @@ namespace Tests
 			Host.AddAssociation("h323", "Yes", "10.0.0.5", "Yes", "secret");
 			using (VideoEndpoint endpoint = new VideoEndpoint("secret"))
 			{
-				Host.Run("GenericAction", "OriginatingIPAddress", "10.0.0.5", "GenericCommand", "x", "GenericExpectedReturn", "x");
+				Host.Run("GenericAction", "OriginatingIPAddress=10.0.0.5", "GenericCommand=x", "GenericExpectedReturn=x");
 
 				Assert.Equal(new[] { "password: secret", "received: callinfo all", "received: x" }, endpoint.Received(3));
 			}
@@ -62,7 +62,7 @@ namespace Tests
 			Host.AddAssociation("h323", "Yes", "10.0.0.5", "No", "none");
 			using (VideoEndpoint endpoint = new VideoEndpoint())
 			{
-				Host run = Host.Run("GenericAction", "OriginatingIPAddress", "10.0.0.9", "GenericCommand", "x", "GenericExpectedReturn", "x");
+				Host run = Host.Run("GenericAction", "OriginatingIPAddress=10.0.0.9", "GenericCommand=x", "GenericExpectedReturn=x");
 
 				Assert.Contains("[CLIENT API] Retrive data from DB failed", run.Log);
 				Assert.Empty(endpoint.Received());
@@ -81,7 +81,7 @@ namespace Tests
 		{
 			Host.ResetDatabase();
 
-			Host run = Host.Run(name, "OriginatingIPAddress", "10.0.0.5", "NumberToDial", "5551234");
+			Host run = Host.Run(name, "OriginatingIPAddress=10.0.0.5", "NumberToDial=5551234");
 
 			Assert.Equal("Invalid License", run.Response);
 			Assert.Contains("product_key table is empty", run.Log);
@@ -94,7 +94,7 @@ namespace Tests
 			Host.Sql("dratavia", "INSERT INTO product_key (licensekey, licensenumber) VALUES (@p0, @p1)",
 				"AAAA-BBBB-CCCC-DDDD-EEEE", "X1234-ABCD-EFGH-IJKL");
 
-			Host run = Host.Run("DialVideoNumber", "OriginatingIPAddress", "10.0.0.5", "NumberToDial", "5551234");
+			Host run = Host.Run("DialVideoNumber", "OriginatingIPAddress=10.0.0.5", "NumberToDial=5551234");
 
 			Assert.Equal("Invalid License", run.Response);
 			Assert.Contains("License Key Failed for v1.0! Keys does not match!", run.Log);

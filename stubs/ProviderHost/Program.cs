@@ -41,6 +41,24 @@ namespace ProviderHost
 
 	public class Program
 	{
+		/// <summary>Invokes the extension NAME (null back), or hands the provider the action NAME
+		/// with the field=value arguments as a SyncAction, which holds its response.</summary>
+		public static SyncAction Dispatch(DrataviaProvider provider, string[] args)
+		{
+			string name = provider.Namespace + "." + args[0];
+			if (provider.InvokeExtension(name))
+				return null;
+			ActionMessage message = new ActionMessage(name);
+			for (int i = 1; i < args.Length; i++)
+			{
+				string[] pair = args[i].Split(new char[] { '=' }, 2);
+				message.Fields[pair[0]] = pair.Length > 1 ? pair[1] : "";
+			}
+			SyncAction action = new SyncAction(message);
+			provider.HandleAction(action);
+			return action;
+		}
+
 		public static int Main(string[] args)
 		{
 			if (args.Length == 0)
@@ -55,32 +73,19 @@ namespace ProviderHost
 			foreach (ConfigEntry entry in provider.ConfigEntries)
 				Console.WriteLine("Config " + entry.Name + " = " + entry.Value);
 
-			string name = provider.Namespace + "." + args[0];
 			int rc = 0;
 			try
 			{
-				if (provider.InvokeExtension(name))
-				{
-					Console.WriteLine("Extension " + name + " invoked");
-				}
+				SyncAction action = Dispatch(provider, args);
+				if (action == null)
+					Console.WriteLine("Extension " + args[0] + " invoked");
+				else if (action.ResponseFields == null)
+					Console.WriteLine("No response");
 				else
 				{
-					ActionMessage message = new ActionMessage(name);
-					for (int i = 1; i < args.Length; i++)
-					{
-						string[] pair = args[i].Split(new char[] { '=' }, 2);
-						message.Fields[pair[0]] = pair.Length > 1 ? pair[1] : "";
-					}
-					SyncAction action = new SyncAction(message);
-					provider.HandleAction(action);
-					if (action.ResponseFields == null)
-						Console.WriteLine("No response");
-					else
-					{
-						Console.WriteLine("Response success = " + action.Success);
-						foreach (Field field in action.ResponseFields)
-							Console.WriteLine("  " + field.Name + " = " + field.Value);
-					}
+					Console.WriteLine("Response success = " + action.Success);
+					foreach (Field field in action.ResponseFields)
+						Console.WriteLine("  " + field.Name + " = " + field.Value);
 				}
 			}
 			catch (Exception e)
