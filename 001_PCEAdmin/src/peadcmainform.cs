@@ -324,7 +324,7 @@ namespace PCEAdmin
             // 
             this.label12.Location = new System.Drawing.Point(376, 40);
             this.label12.Name = "label12";
-            this.label12.Size = new System.Drawing.Size(176, 13);
+            this.label12.Size = new System.Drawing.Size(176, 14);
             this.label12.TabIndex = 20;
             this.label12.Text = "Endpoint IP Address (extension)";
             // 
@@ -332,7 +332,7 @@ namespace PCEAdmin
             // 
             this.label11.Location = new System.Drawing.Point(72, 360);
             this.label11.Name = "label11";
-            this.label11.Size = new System.Drawing.Size(104, 13);
+            this.label11.Size = new System.Drawing.Size(104, 14);
             this.label11.TabIndex = 19;
             this.label11.Text = "Password";
             this.label11.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -341,7 +341,7 @@ namespace PCEAdmin
             // 
             this.label10.Location = new System.Drawing.Point(72, 328);
             this.label10.Name = "label10";
-            this.label10.Size = new System.Drawing.Size(104, 13);
+            this.label10.Size = new System.Drawing.Size(104, 14);
             this.label10.TabIndex = 18;
             this.label10.Text = "Requires Password";
             this.label10.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -350,7 +350,7 @@ namespace PCEAdmin
             // 
             this.label9.Location = new System.Drawing.Point(24, 296);
             this.label9.Name = "label9";
-            this.label9.Size = new System.Drawing.Size(152, 13);
+            this.label9.Size = new System.Drawing.Size(152, 14);
             this.label9.TabIndex = 17;
             this.label9.Text = "Associated Phone Extension";
             this.label9.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -359,7 +359,7 @@ namespace PCEAdmin
             // 
             this.label8.Location = new System.Drawing.Point(16, 264);
             this.label8.Name = "label8";
-            this.label8.Size = new System.Drawing.Size(160, 13);
+            this.label8.Size = new System.Drawing.Size(160, 14);
             this.label8.TabIndex = 16;
             this.label8.Text = "Associated Phone IP Address";
             this.label8.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -368,7 +368,7 @@ namespace PCEAdmin
             // 
             this.label7.Location = new System.Drawing.Point(56, 232);
             this.label7.Name = "label7";
-            this.label7.Size = new System.Drawing.Size(120, 13);
+            this.label7.Size = new System.Drawing.Size(120, 14);
             this.label7.TabIndex = 15;
             this.label7.Text = "Allow Camera Control";
             this.label7.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -377,7 +377,7 @@ namespace PCEAdmin
             // 
             this.label6.Location = new System.Drawing.Point(64, 200);
             this.label6.Name = "label6";
-            this.label6.Size = new System.Drawing.Size(112, 13);
+            this.label6.Size = new System.Drawing.Size(112, 14);
             this.label6.TabIndex = 14;
             this.label6.Text = "Number of Cameras";
             this.label6.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -386,7 +386,7 @@ namespace PCEAdmin
             // 
             this.label5.Location = new System.Drawing.Point(80, 168);
             this.label5.Name = "label5";
-            this.label5.Size = new System.Drawing.Size(96, 13);
+            this.label5.Size = new System.Drawing.Size(96, 14);
             this.label5.TabIndex = 13;
             this.label5.Text = "Endpoint Protocol";
             this.label5.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -395,7 +395,7 @@ namespace PCEAdmin
             // 
             this.label4.Location = new System.Drawing.Point(72, 136);
             this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(104, 13);
+            this.label4.Size = new System.Drawing.Size(104, 14);
             this.label4.TabIndex = 12;
             this.label4.Text = "Endpoint Extension";
             this.label4.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -404,7 +404,7 @@ namespace PCEAdmin
             // 
             this.label3.Location = new System.Drawing.Point(64, 104);
             this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(112, 13);
+            this.label3.Size = new System.Drawing.Size(112, 14);
             this.label3.TabIndex = 11;
             this.label3.Text = "Endpoint IP Address";
             this.label3.TextAlign = System.Drawing.ContentAlignment.TopRight;
@@ -413,7 +413,7 @@ namespace PCEAdmin
             // 
             this.label2.Location = new System.Drawing.Point(96, 72);
             this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(80, 13);
+            this.label2.Size = new System.Drawing.Size(80, 14);
             this.label2.TabIndex = 10;
             this.label2.Text = "Endpoint Type";
             this.label2.TextAlign = System.Drawing.ContentAlignment.TopRight;
