@@ -169,7 +169,7 @@ namespace Alvavan.Utilities
 				int remaining = (int)(deadline - DateTime.Now).TotalMilliseconds;
 				if (found != -1 || remaining <= 0)
 				{
-					int end = found == -1 ? unread.Length : unread.IndexOf('\n', at);
+					int end = found == -1 ? -1 : unread.IndexOf('\n', at);
 					end = end == -1 ? unread.Length : end + 1;
 					lastLine = unread.Substring(0, end);
 					readTo += end;
