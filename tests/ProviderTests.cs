@@ -22,6 +22,7 @@ namespace Tests
 			{
 				conn.Open();
 				Assert.Equal(0L, Convert.ToInt64(new MySqlCommand("SELECT COUNT(*) FROM product_key", conn).ExecuteScalar()));
+				Assert.Throws<MySqlException>(() => new MySqlCommand("DROP TABLE product_key", conn).ExecuteNonQuery());
 			}
 		}
 

@@ -1151,7 +1151,7 @@ namespace Alvavan.Providers.DrataviaProvider
 
 					using (IDbCommand dbCmd = dbObj.CreateCommand())
 					{
-						dbCmd.CommandText = "create database dratavia; grant all privileges on `dratavia`.* to dratavia identified by 'dratavia'; use dratavia; CREATE TABLE `device_association` (`devassociation_id` int(11) NOT NULL auto_increment," +
+						dbCmd.CommandText = "create database dratavia; grant select, insert, update, delete on `dratavia`.* to dratavia identified by 'dratavia'; use dratavia; CREATE TABLE `device_association` (`devassociation_id` int(11) NOT NULL auto_increment," +
 							"`endpoint_type` text NOT NULL," +
 							"`endpoint_ip_address` text NOT NULL," + 
 							"`endpoint_extension` text NOT NULL," +
