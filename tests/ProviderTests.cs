@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Alvavan.Messaging;
 using MySql.Data.MySqlClient;
+using ProviderHost;
 using Xunit;
 
 namespace Tests
@@ -40,6 +41,22 @@ namespace Tests
 				Assert.Equal("Command Submitted", run.Response);
 				Assert.Equal(new[] { "received: callinfo all", "received: button near" }, endpoint.Received(2));
 				Assert.EndsWith("[CLIENT API EXIT] GENERIC command for endpoint 127.0.0.1 executed successfully", run.Log.TrimEnd());
+			}
+		}
+
+		[Fact]
+		public void GenericAction_TwoInARowEachSendTheirOwnCommand()
+		{
+			Host.ResetDatabase();
+			Host.AddAssociation("h323", "Yes", "10.0.0.5", "No", "none");
+			using (VideoEndpoint endpoint = new VideoEndpoint())
+			{
+				Host host = new Host();
+				foreach (string command in new[] { "button near", "button far" })
+					Program.Dispatch(host.Provider, new[] { "GenericAction", "OriginatingIPAddress=10.0.0.5", "GenericCommand=" + command, "GenericExpectedReturn=" + command });
+				host.Stop();
+
+				Assert.Equal(new[] { "received: button far", "received: button near" }, endpoint.Received(4).Where(line => line.Contains("button")).OrderBy(line => line));
 			}
 		}
 

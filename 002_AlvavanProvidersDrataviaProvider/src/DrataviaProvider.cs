@@ -23,7 +23,6 @@ namespace Alvavan.Providers.DrataviaProvider
 	{
 		protected const string ProviderNamespace = "Alvavan.Providers.DrataviaProvider";
 		private LogWriter log = new LogWriter (TraceLevel.Verbose, "[DRATAVIA] ");		
-		private string[] _commandData = new string[8];
 
 		private int wanDelay;  // period of time (milliseconds) to wait between API commmand and video endpoint being ready
 		protected Alvavan.Utilities.ThreadPool pool;
@@ -178,6 +177,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void DialActionHandler(ActionBase action)
 		{
 			string _commandFunction = "DIAL";
+			string[] _commandData = new string[8];
 			action.InnerMessage.GetString("OriginatingIPAddress", true, String.Empty, out _commandData[0]);
 			action.InnerMessage.GetString("NumberToDial", false, String.Empty, out _commandData[1]);
 
@@ -229,6 +229,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void AnswerActionHandler(ActionBase action)
 		{
 			string _commandFunction = "ANSWER";
+			string[] _commandData = new string[8];
 			action.InnerMessage.GetString("OriginatingIPAddress", true, String.Empty, out _commandData[0]);
 			log.Write(TraceLevel.Verbose, "[API ENTRY] Received command {0} from IP Phone {1}", 
 				_commandFunction, _commandData[0]);
@@ -262,6 +263,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void HangupActionHandler(ActionBase action)
 		{
 			string _commandFunction = "HANGUP";
+			string[] _commandData = new string[8];
 			action.InnerMessage.GetString("OriginatingIPAddress", true, String.Empty, out _commandData[0]);
 			log.Write(TraceLevel.Verbose, "[API ENTRY] Received command {0} from IP Phone {1}", 
 				_commandFunction, _commandData[0]);
@@ -301,6 +303,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void CameraActionHandler(ActionBase action)
 		{
 			string _commandFunction = "CAMERACONTROL";
+			string[] _commandData = new string[8];
 			action.InnerMessage.GetString("OriginatingIPAddress", true, String.Empty, out _commandData[0]);
 			action.InnerMessage.GetString("DirectionToMove", true, String.Empty, out _commandData[1]);
 			action.InnerMessage.GetString("CameraSide", true, String.Empty, out _commandData[2]);
@@ -338,6 +341,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void VolumeActionHandler(ActionBase action)
 		{
 			string _commandFunction = "VOLUME";
+			string[] _commandData = new string[8];
 
 			action.InnerMessage.GetString("OriginatingIPAddress", true, String.Empty, out _commandData[0]);
             action.InnerMessage.GetString("VolumeCommand", true, String.Empty, out _commandData[1]);
@@ -375,6 +379,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void HoldActionHandler(ActionBase action)
 		{
 			string _commandFunction = "HOLD";
+			string[] _commandData = new string[8];
 
             action.InnerMessage.GetString("originatingIPAddress", true, String.Empty, out _commandData[0]);
             action.InnerMessage.GetString("HoldCommand", true, String.Empty, out _commandData[1]);
@@ -411,6 +416,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void TransferActionHandler(ActionBase action)
 		{
 			string _commandFunction = "TRANSFER";
+			string[] _commandData = new string[8];
 
 			action.InnerMessage.GetString("originatingIPAddress", true, String.Empty, out _commandData[0]);
 			action.InnerMessage.GetString("XferNumber", true, String.Empty, out _commandData[1]);
@@ -457,6 +463,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		protected void GenericActionHandler(ActionBase action)
 		{
 			string _commandFunction = "GENERIC";
+			string[] _commandData = new string[8];
 			action.InnerMessage.GetString("originatingIPAddress", true, String.Empty, out _commandData[0]);
 			action.InnerMessage.GetString("GenericCommand", true, String.Empty, out _commandData[1]);
 			action.InnerMessage.GetString("GenericExpectedReturn", true, String.Empty, out _commandData[2]);
