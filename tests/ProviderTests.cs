@@ -142,12 +142,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void CameraControl_IsRefusedWhenNotAllowed()
+		public void CameraControl_IsRefusedWhenNotAllowedOrForAnUnknownDirection()
 		{
 			using (VideoEndpoint endpoint = new VideoEndpoint())
 			{
 				Assert.False(Execute("CAMERACONTROL", "h323", "No", "10.0.0.5", "north"));
 				Assert.Equal(new[] { "received: callinfo all" }, endpoint.Received(1));
+				Assert.False(Execute("CAMERACONTROL", "h323", "Yes", "10.0.0.5", "center"));
+				Assert.Equal(new[] { "received: callinfo all", "received: callinfo all", "received: camera near move discrete" }, endpoint.Received(3));
 			}
 		}
 

@@ -804,6 +804,13 @@ namespace Alvavan.Providers.DrataviaProvider
 					break;
 			}
 
+			if (commandToSend == null)
+			{
+				log.Write(TraceLevel.Error, "[CLIENT API] No {0} command to send for '{1}', terminating command", inputFunction, inputData[1]);
+				client.Disconnect();
+				return false;
+			}
+
 			log.Write(TraceLevel.Verbose, "[CLIENT API] Sending command '" + commandToSend
 				+ "' to endpoint " + inputData[0] + " and waiting for '" + expectedReturnData + "'");
 
