@@ -45,7 +45,7 @@ namespace Tests
 		{
 			Host host = new Host();
 			SyncAction action = Program.Dispatch(host.Provider, args);
-			if (action != null && action.ResponseFields != null)
+			if (action.ResponseFields != null)
 				host.Response = (string)action.ResponseFields[0].Value;
 			host.Stop();
 			return host;

@@ -12,12 +12,12 @@ namespace Tests
 		[Fact]
 		public void InitDevAsscDB_CreatesTheDatabaseOnce()
 		{
-			Assert.Contains("Device association database has been created", Host.ResetDatabase().Log);
+			Assert.Equal("Database Created", Host.ResetDatabase().Response);
 			Host.AddAssociation("h323", "Yes", "10.0.0.5", "No", "none");
 
 			Host again = Host.Run("InitDevAsscDB");
 
-			Assert.Contains("[DATABASE] SQL error: Can't create database 'dratavia'", again.Log);
+			Assert.Equal("SQL error: Can't create database 'dratavia'; database exists", again.Response);
 			Assert.Equal(1L, Convert.ToInt64(Host.Sql("dratavia", "SELECT COUNT(*) FROM device_association")));
 			using (MySqlConnection conn = new MySqlConnection("server=127.0.0.1;uid=dratavia;pwd=dratavia;database=dratavia"))
 			{

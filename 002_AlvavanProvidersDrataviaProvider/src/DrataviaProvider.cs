@@ -1192,10 +1192,14 @@ namespace Alvavan.Providers.DrataviaProvider
 						dbCmd1.ExecuteNonQuery();
 					}
 				} 
+				Field ret = new Field("ReturnValue", "Database Created");
+				action.SendResponse(true, ret);
 			}
 			catch (Exception e)
 			{
-				log.Write(TraceLevel.Info, "[DATABASE] SQL error: " + e.Message);
+				log.Write(TraceLevel.Error, "[DATABASE] SQL error: " + e.Message);
+				Field ret = new Field("ReturnValue", "SQL error: " + e.Message);
+				action.SendResponse(false, ret);
 			}
 		}
 

@@ -237,17 +237,20 @@ namespace Alvavan.ProviderFramework
 				HandleNoHandler(action.InnerMessage, null);
 		}
 
-		public bool InvokeExtension(string name)
+		/// <summary>Runs the extension and gives back its action, which holds its response; null
+		/// when no extension has that name.</summary>
+		public SyncAction InvokeExtension(string name)
 		{
 			foreach (Extension extension in Extensions)
 			{
 				if (extension.Name == name)
 				{
-					HandleAction(new SyncAction(new ActionMessage(name)));
-					return true;
+					SyncAction action = new SyncAction(new ActionMessage(name));
+					HandleAction(action);
+					return action;
 				}
 			}
-			return false;
+			return null;
 		}
 
 		public void Shutdown()

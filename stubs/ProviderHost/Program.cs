@@ -41,13 +41,14 @@ namespace ProviderHost
 
 	public class Program
 	{
-		/// <summary>Invokes the extension NAME (null back), or hands the provider the action NAME
-		/// with the field=value arguments as a SyncAction, which holds its response.</summary>
+		/// <summary>Invokes the extension NAME, or hands the provider the action NAME with the
+		/// field=value arguments; either way back comes the SyncAction, which holds its response.</summary>
 		public static SyncAction Dispatch(DrataviaProvider provider, string[] args)
 		{
 			string name = provider.Namespace + "." + args[0];
-			if (provider.InvokeExtension(name))
-				return null;
+			SyncAction extension = provider.InvokeExtension(name);
+			if (extension != null)
+				return extension;
 			ActionMessage message = new ActionMessage(name);
 			for (int i = 1; i < args.Length; i++)
 			{
@@ -77,9 +78,7 @@ namespace ProviderHost
 			try
 			{
 				SyncAction action = Dispatch(provider, args);
-				if (action == null)
-					Console.WriteLine("Extension " + args[0] + " invoked");
-				else if (action.ResponseFields == null)
+				if (action.ResponseFields == null)
 					Console.WriteLine("No response");
 				else
 				{
