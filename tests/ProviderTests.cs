@@ -158,7 +158,8 @@ namespace Tests
 		{
 			using (VideoEndpoint endpoint = new VideoEndpoint())
 			{
-				Assert.True(Execute("DIAL", "skinny", "Yes", "10.0.0.5", "5551234"));
+				// The stand-in never answers that the call is active, so the dial is reported failed.
+				Assert.False(Execute("DIAL", "skinny", "Yes", "10.0.0.5", "5551234"));
 				Assert.Equal("received: dial manual 5551234 skinny", endpoint.Received(2).Last());
 			}
 		}

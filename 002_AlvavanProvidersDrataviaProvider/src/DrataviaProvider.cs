@@ -822,7 +822,8 @@ namespace Alvavan.Providers.DrataviaProvider
 
 				try
 				{
-					client.WaitFor(expectedReturnData,"!");
+					if (client.WaitFor(expectedReturnData,"!") == -1)
+						throw new TimeoutException("Endpoint " + association.endpointIP + " did not return '" + expectedReturnData + "'");
 					if (inputFunction == "DIAL" || inputFunction == "HANGUP")
 					{
 						System.Threading.Thread.Sleep(3000);
@@ -830,7 +831,9 @@ namespace Alvavan.Providers.DrataviaProvider
 				}
 				catch (Exception ej)
 				{
-					log.Write(TraceLevel.Info, ej.ToString());				
+					log.Write(TraceLevel.Error, ej.ToString());				
+					client.Disconnect();
+					return false;
 				}
 
 			}
@@ -842,11 +845,14 @@ namespace Alvavan.Providers.DrataviaProvider
 				
 				try
 				{
-					client.WaitFor(expectedReturnData);
+					if (client.WaitFor(expectedReturnData) != 0)
+						throw new TimeoutException("Endpoint " + association.endpointIP + " did not return '" + expectedReturnData + "'");
 				}
 				catch (Exception ej)
 				{
-					log.Write(TraceLevel.Info, ej.ToString());
+					log.Write(TraceLevel.Error, ej.ToString());
+					client.Disconnect();
+					return false;
 				}
 
 			}
