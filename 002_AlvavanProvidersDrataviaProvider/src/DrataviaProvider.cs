@@ -567,7 +567,16 @@ namespace Alvavan.Providers.DrataviaProvider
 			}
 
 			// GET CURRENT CALL STATE
-			_connectionID = checkCallState(client);
+			try
+			{
+				_connectionID = checkCallState(client);
+			}
+			catch (Exception E3)
+			{
+				log.Write(TraceLevel.Error, "[CLIENT API] Checking call state failed." + E3.ToString());
+				client.Disconnect();
+				return false;
+			}
 			log.Write(TraceLevel.Verbose, "[CLIENT API] Current Call State: " + _connectionID[0] + ", " + _connectionID[1]);
 			if (_connectionID[0] != "Not in a call" && inputFunction.ToUpper() == "DIAL")
 			{
