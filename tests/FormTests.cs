@@ -158,6 +158,9 @@ namespace Tests
 		{
 			WithRow("skinny", (ui, form) =>
 			{
+				// What the reload's Items.Clear does to a selection on .NET.
+				List(form).SelectedIndex = 0;
+				List(form).SelectedIndex = -1;
 				Click(form, "updateButton_Click");
 				Click(form, "deleteButton_Click");
 				Assert.Equal(new[] { "Please select an endpoint to update.", "Please select an endpoint to delete." }, ui.Messages);

@@ -981,6 +981,9 @@ namespace PCEAdmin
 
 			private void ipAddressList_SelectedIndexChanged(object sender, System.EventArgs e)
 			{
+				// The reload's Items.Clear leaves no item selected.
+				if (ipAddressList.SelectedIndex == -1)
+					return;
 				// List items are added in deviceTable row order, so the list index is the row
 				// index. Update and delete rely on the same mapping.
 				this.targetRow = deviceTable.Rows[ipAddressList.SelectedIndex];
