@@ -34,8 +34,8 @@ namespace Alvavan.Providers.DrataviaProvider
 		private int telnetPort = 24;
 		private int dialingTimeoutValue = 15;
 		private int timeoutValue = 4;
-		private int initialThreatCount = 5;
-		private int maxThreatCount = 50; 
+		private int initialThreadCount = 5;
+		private int maxThreadCount = 50; 
 		
 		// The delimiter used here is space
 		private static char[] spaceDelimiter = new char[] {' '};
@@ -44,7 +44,7 @@ namespace Alvavan.Providers.DrataviaProvider
 		public DrataviaProvider(IConfigUtility configUtility) : 
 			base(typeof(DrataviaProvider), "Dratavia CUAE Video Endpoint API", configUtility)
 		{
-			pool = new Alvavan.Utilities.ThreadPool(initialThreatCount, maxThreatCount, "DrataviaProviderQueue");
+			pool = new Alvavan.Utilities.ThreadPool(initialThreadCount, maxThreadCount, "DrataviaProviderQueue");
 			execCommand = new CommandDelegate (this.CommandExecute);
 		}
 
@@ -1067,9 +1067,9 @@ namespace Alvavan.Providers.DrataviaProvider
 			if (timedOut == 0)
 			{
 				// Get Call State string from session
-				string _string3 = FindStringBetween2(session.SessionLog, "callinfo begin", "callinfo end", "invalid data");
-				//split _string3
-				string [] words = _string3.Split(colonDelimiter);
+				string _callInfo = FindStringBetween2(session.SessionLog, "callinfo begin", "callinfo end", "invalid data");
+				//split _callInfo
+				string [] words = _callInfo.Split(colonDelimiter);
 				// get connection ID = _words[1]
 				_state[0] = words[1];
 				// get "xAx" string and save it for command "connection hold"
