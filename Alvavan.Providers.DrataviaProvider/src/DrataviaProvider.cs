@@ -77,7 +77,7 @@ namespace Alvavan.Providers.DrataviaProvider
 			// config data	
 			configItems = new ConfigEntry[]
 			{
-				new ConfigEntry("WANDelay", "Wide Area Network Delay", (object)"100", 
+				new ConfigEntry("WANDelay", "Wide Area Network Delay", "100", 
 				"This value sets the maximum expected network delay (in milliseconds) between the Dratavia endpoint and the CUAE platform", 
 				IConfig.StandardFormat.Number, true)
 			};
@@ -993,9 +993,9 @@ namespace Alvavan.Providers.DrataviaProvider
 			string [] longstr = temp.Split(' ');
 			//Can't use longstr.Length cannot get the right element of the array 
 			//due to the empty space in telnet log
-			log.Write(TraceLevel.Info, longstr[0].ToString());
-			log.Write(TraceLevel.Info, longstr[1].ToString());
-			log.Write(TraceLevel.Info, longstr[2].ToString());
+			log.Write(TraceLevel.Info, longstr[0]);
+			log.Write(TraceLevel.Info, longstr[1]);
+			log.Write(TraceLevel.Info, longstr[2]);
 
 			if ((longstr[2]).ToLower().Equals("on")) 
 			{

@@ -1783,7 +1783,7 @@ namespace PCEAdmin
 			{
 				// Int32.Parse accepts surrounding spaces and a sign, so " 42 " and "-5" count as
 				// numeric. "3000000000" is out of int range and fails.
-				int dblTest = Int32.Parse(strText);
+				Int32.Parse(strText);
 				return true;
 			}
 			catch (Exception)
